@@ -912,8 +912,6 @@ namespace TORREBEX.WPF.UpdateManager
                 try
                 {
                     File.SetAttributes(fileName, FileAttributes.Normal);
-                    // The format has no placeholder for the exception message, so the log records
-                    // only that setting the attribute failed.
                     actionInfo = string.Format("《{0}》{1} {2}", fileName,
                         TORREBEX.WPF.UpdateManager.Properties.Resources.SetNormalAttribute,
                         TORREBEX.WPF.UpdateManager.Properties.Resources.infoSuccess);
@@ -921,7 +919,7 @@ namespace TORREBEX.WPF.UpdateManager
                 }
                 catch (System.Exception ex)
                 {
-                    actionInfo = string.Format("《{0}》{1} {2}", fileName,
+                    actionInfo = string.Format("《{0}》{1} {2} ({3})", fileName,
                         TORREBEX.WPF.UpdateManager.Properties.Resources.SetNormalAttribute,
                         TORREBEX.WPF.UpdateManager.Properties.Resources.errFail, ex.Message);
                     log.LogError(actionInfo, actionMethod);
@@ -1522,12 +1520,16 @@ namespace TORREBEX.WPF.UpdateManager
         {
             string[] strFileNameArr = GetBackFile();
             // With exactly one backup it is restored directly. With none or several, the user
-            // picks one in the manager window. "Success" is shown even if extraction failed.
+            // picks one in the manager window. The version file is restored and "success" shown
+            // only when the extraction succeeded.
             if (strFileNameArr.Length == 1)
             {
                 bool isSuccess = RollBackFile(strFileNameArr[0]);
-                RollBackFileVersion();
-                MessageBox.Show("回滚成功", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                if (isSuccess)
+                {
+                    RollBackFileVersion();
+                    MessageBox.Show("回滚成功", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
 
             }
             else

@@ -29,9 +29,11 @@ namespace TORREBEX.WPF.UpdateManager
             this.hsPanelContent = new System.Windows.Forms.Panel();
             this.pbWait = new System.Windows.Forms.PictureBox();
             this.lblPrompt = new System.Windows.Forms.Label();
+            this.hsPicClose = new System.Windows.Forms.PictureBox();
             this.hsPanelMain.SuspendLayout();
             this.hsPanelContent.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pbWait)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.hsPicClose)).BeginInit();
             this.SuspendLayout();
             // 
             // hsPanelMain
@@ -43,6 +45,7 @@ namespace TORREBEX.WPF.UpdateManager
             // 
             // hsPanelContent
             // 
+            this.hsPanelContent.Controls.Add(this.hsPicClose);
             this.hsPanelContent.Controls.Add(this.pbWait);
             this.hsPanelContent.Controls.Add(this.lblPrompt);
             resources.ApplyResources(this.hsPanelContent, "hsPanelContent");
@@ -62,6 +65,16 @@ namespace TORREBEX.WPF.UpdateManager
             this.lblPrompt.ForeColor = System.Drawing.Color.Black;
             this.lblPrompt.Name = "lblPrompt";
             // 
+            // hsPicClose
+            // 
+            resources.ApplyResources(this.hsPicClose, "hsPicClose");
+            this.hsPicClose.BackColor = System.Drawing.Color.Transparent;
+            this.hsPicClose.Name = "hsPicClose";
+            this.hsPicClose.TabStop = false;
+            this.hsPicClose.Click += new System.EventHandler(this.hsPicClose_Click);
+            this.hsPicClose.MouseEnter += new System.EventHandler(this.hsPicClose_MouseEnter);
+            this.hsPicClose.MouseLeave += new System.EventHandler(this.hsPicClose_MouseLeave);
+            // 
             // WaitWindowGUI
             // 
             resources.ApplyResources(this, "$this");
@@ -80,6 +93,7 @@ namespace TORREBEX.WPF.UpdateManager
             this.hsPanelContent.ResumeLayout(false);
             this.hsPanelContent.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pbWait)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.hsPicClose)).EndInit();
             this.ResumeLayout(false);
 
         }
@@ -90,5 +104,6 @@ namespace TORREBEX.WPF.UpdateManager
         private System.Windows.Forms.Panel hsPanelContent;
         internal System.Windows.Forms.PictureBox pbWait;
         internal System.Windows.Forms.Label lblPrompt;
+        private System.Windows.Forms.PictureBox hsPicClose;
     }
 }
