@@ -37,13 +37,18 @@ namespace UpdateManager.Tests
             Assert.Equal(6, (int)args.Result);
         }
 
-        [Fact]
-        public void ClosePictureStopsTheWorkerAndRollsBack()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ClosePictureInsideTheWindowStopsTheWorkerAndRollsBackOnlyWhenItCanClose(bool canClose)
         {
             WaitWindowService service = new WaitWindowService();
             WaitWindowEventArgs args = new WaitWindowEventArgs(service, new List<object>());
             ManualResetEvent started = new ManualResetEvent(false);
+            ManualResetEvent clicked = new ManualResetEvent(false);
+            bool pictureInsideWindow = false;
             Thread worker = null;
+            bool workerEnded = false;
             object rolledBack = null;
 
             Thread clicker = new Thread(() =>
@@ -52,7 +57,13 @@ namespace UpdateManager.Tests
                 Form gui = Application.OpenForms.Cast<Form>().First(f => f.Name == "WaitWindowGUI");
                 Control close = gui.Controls.Find("hsPicClose", true).Single();
                 MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
-                gui.Invoke(new Action(() => onClick.Invoke(close, new object[] { EventArgs.Empty })));
+                gui.Invoke(new Action(() =>
+                {
+                    pictureInsideWindow = gui.RectangleToScreen(gui.ClientRectangle)
+                        .Contains(close.RectangleToScreen(close.ClientRectangle));
+                    onClick.Invoke(close, new object[] { EventArgs.Empty });
+                }));
+                clicked.Set();
             });
             clicker.Start();
 
@@ -60,11 +71,15 @@ namespace UpdateManager.Tests
             {
                 worker = Thread.CurrentThread;
                 started.Set();
-                while (true) Thread.Sleep(20);
-            }, "copying", true, args, arg => rolledBack = arg);
+                clicked.WaitOne();
+                Thread.Sleep(300);
+                workerEnded = true;
+            }, "copying", canClose, args, arg => rolledBack = arg);
 
             Assert.True(worker.Join(2000));
-            Assert.Same(args, rolledBack);
+            Assert.True(pictureInsideWindow);
+            Assert.Equal(!canClose, workerEnded);
+            Assert.Same(canClose ? args : null, rolledBack);
         }
     }
 }
