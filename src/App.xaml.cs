@@ -117,9 +117,9 @@ namespace TORREBEX.WPF.UpdateManager
                         TORREBEX.WPF.UpdateManager.Properties.Resources.infoRestart,
                         TORREBEX.WPF.UpdateManager.Properties.Resources.errFail);
                     log.LogError(strStartMessage, actionMethod);
-                    // A non-zero result rolls back at once. Files may already be partly
-                    // overwritten by then.
-                    RollBackMethod();
+                    // 35 and 36 roll back at once, since files may already be partly overwritten
+                    // by then. 33 and 38 return before any file is touched: nothing to roll back.
+                    if (iRet != 33 && iRet != 38) RollBackMethod();
                 }
             }
             catch (System.Exception ex)
@@ -452,11 +452,11 @@ namespace TORREBEX.WPF.UpdateManager
                 String strNewListFile = null;
                 try
                 {
-                    // Both version files are read and encoded before the update folder is deleted.
-                    // The encoded copies are the only ones left when the version folder is the
-                    // update folder itself. Trailing NUL characters are trimmed first.
-                    strNewXMLFile = DESCryptoService.Encode(System.IO.File.ReadAllText(strNewXMLPath, Encoding.UTF8).TrimEnd('\0'));
-                    strNewListFile = DESCryptoService.Encode(System.IO.File.ReadAllText(strNewFilePath, Encoding.UTF8).TrimEnd('\0'));
+                    // Each version file present is read and encoded before the update folder is
+                    // deleted. The encoded copies are the only ones left when the version folder is
+                    // the update folder itself. Trailing NUL characters are trimmed first.
+                    if (System.IO.File.Exists(strNewXMLPath)) strNewXMLFile = DESCryptoService.Encode(System.IO.File.ReadAllText(strNewXMLPath, Encoding.UTF8).TrimEnd('\0'));
+                    if (System.IO.File.Exists(strNewFilePath)) strNewListFile = DESCryptoService.Encode(System.IO.File.ReadAllText(strNewFilePath, Encoding.UTF8).TrimEnd('\0'));
                     // When the version folder differs from the update folder, the files can be
                     // written now. Old copies are deleted first so a missing new file leaves no
                     // stale one behind.
@@ -521,7 +521,7 @@ namespace TORREBEX.WPF.UpdateManager
                 try
                 {
                     // The version folder was the update folder and has just been deleted. The
-                    // folder is recreated and the encoded files are written back.
+                    // folder is recreated and the encoded files that were read are written back.
                     if (BackFileInfo.FileVersionPath == sourcePath)
                     {
                         FileInfo sFileInfo = new FileInfo(strFileXMLPath);
@@ -529,8 +529,8 @@ namespace TORREBEX.WPF.UpdateManager
                         {
                             sFileInfo.Directory.Create();
                         }
-                        System.IO.File.WriteAllText(strFileXMLPath, strNewXMLFile, UTF8Encoding.UTF8);
-                        System.IO.File.WriteAllText(strFilePath, strNewListFile, UTF8Encoding.UTF8);
+                        if (strNewXMLFile != null) System.IO.File.WriteAllText(strFileXMLPath, strNewXMLFile, UTF8Encoding.UTF8);
+                        if (strNewListFile != null) System.IO.File.WriteAllText(strFilePath, strNewListFile, UTF8Encoding.UTF8);
                     }
                     // 迁移旧位置的备份目录
                     string strRelativeBackupPath = backupPath.ToLower().Replace(sourcePath.ToLower(), "");
@@ -1544,7 +1544,7 @@ namespace TORREBEX.WPF.UpdateManager
         private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             string strPath = AppconfigManager.GetAppSetting("NoHostPath", string.Empty);
-            if (!string.IsNullOrEmpty(strPath))
+            if (!string.IsNullOrEmpty(strPath) && new AssemblyName(args.Name).Name == "ICSharpCode.SharpZipLib")
             {
                 return Assembly.LoadFile(strPath + "\\ICSharpCode.SharpZipLib.dll");
             }
@@ -1644,9 +1644,9 @@ namespace TORREBEX.WPF.UpdateManager
             long lDefaultTime = long.MaxValue;
             foreach (string file in files)
             {
-                // Version files are never taken as the oldest backup. Any other file may be, and
-                // the oldest creation time wins.
-                if (file.EndsWith("fileversion.xml"))
+                // Only archives are taken as the oldest backup, so version files and any other
+                // files are kept. The oldest creation time wins.
+                if (!file.EndsWith(".zip"))
                 {
                     continue;
                 }

@@ -321,6 +321,7 @@ namespace TORREBEX.WPF.UpdateManager
                     log.LogError(message, strMethod);
 
                     MessageBox.Show(message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    InitPackageInfos(backupPath);
                     return;
                 }
             }

@@ -55,6 +55,9 @@ namespace TORREBEX.WPF.UpdateManager
         [DllImport("user32.dll")]
         public static extern int SetWindowLong(IntPtr window, int index, int value);
 
+        [DllImport("user32.dll")]
+        public static extern int GetWindowLong(IntPtr window, int index);
+
         internal bool CanClose { get; set; }
         private string dataText = "";
         internal string Text
@@ -144,8 +147,9 @@ namespace TORREBEX.WPF.UpdateManager
         private void WaitWindowGUI_Load(object sender, EventArgs e)
         {
             // Index -20 selects the extended window style and 0x80 is the tool-window flag, which
-            // keeps this window off the taskbar. The call replaces every other extended style bit.
-            SetWindowLong(this.Handle, -20, 0x00000000 | 0x00000080);
+            // keeps this window off the taskbar. The other extended style bits, such as the
+            // layered flag that Opacity needs, are kept.
+            SetWindowLong(this.Handle, -20, GetWindowLong(this.Handle, -20) | 0x00000080);
         }
 
         private void hsPicClose_Click(object sender, EventArgs e)
