@@ -119,7 +119,7 @@ namespace TORREBEX.WPF.UpdateManager
                     log.LogError(strStartMessage, actionMethod);
                     // 35 and 36 roll back at once, since files may already be partly overwritten
                     // by then. 33 and 38 return before any file is touched: nothing to roll back.
-                    if (iRet != 33 && iRet != 38) RollBackMethod();
+                    if (iRet != (int)ReStartErrorNo.IllegalParam && iRet != (int)ReStartErrorNo.ParentAppfileNotExists) RollBackMethod();
                 }
             }
             catch (System.Exception ex)
@@ -170,7 +170,7 @@ namespace TORREBEX.WPF.UpdateManager
                 }
                 actionInfo += ")";
                 log.LogError(actionInfo, actionMethod);
-                return 33;
+                return (int)ReStartErrorNo.IllegalParam;
             }
 
             // 源路径及目的路径
@@ -196,7 +196,7 @@ namespace TORREBEX.WPF.UpdateManager
                     TORREBEX.WPF.UpdateManager.Properties.Resources.ShowError,
                     MessageBoxButton.OK, MessageBoxImage.Error);
 
-                return 38;
+                return (int)ReStartErrorNo.ParentAppfileNotExists;
             }
 
             string strQuickAlgorithm = "";
@@ -438,7 +438,7 @@ namespace TORREBEX.WPF.UpdateManager
                         TORREBEX.WPF.UpdateManager.Properties.Resources.ShowError,
                         MessageBoxButton.OK, MessageBoxImage.Error);
 
-                    return 35;
+                    return (int)ReStartErrorNo.CopyFilesError;
                 }
 
                 //复制新版本文件
@@ -511,7 +511,7 @@ namespace TORREBEX.WPF.UpdateManager
                     MessageBox.Show(actionInfo,
                         TORREBEX.WPF.UpdateManager.Properties.Resources.ShowError,
                         MessageBoxButton.OK, MessageBoxImage.Error);
-                    return 36;
+                    return (int)ReStartErrorNo.DeleteFilesError;
                 }
                 actionInfo = string.Format("{0} {1}.",
                     TORREBEX.WPF.UpdateManager.Properties.Resources.infoDelete,
@@ -864,7 +864,7 @@ namespace TORREBEX.WPF.UpdateManager
             }
             else
             {
-                e.Result = 35;
+                e.Result = (int)ReStartErrorNo.CopyFilesError;
             }
         }
 

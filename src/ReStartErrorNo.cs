@@ -18,7 +18,7 @@ namespace TORREBEX.WPF.UpdateManager
         /// <summary>
         /// 参数非法
         /// </summary>
-        IlleagaParam = 33,
+        IllegalParam = 33,
 
         /// <summary>
         /// 补丁临时目录不存在
