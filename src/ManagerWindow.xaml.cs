@@ -21,7 +21,7 @@ namespace TORREBEX.WPF.UpdateManager
             ShareDenyNone = 0x40
         }
 
-        [DllImport("kernel32.dll", EntryPoint = "TryOpen")]
+        [DllImport("kernel32.dll", EntryPoint = "_lopen")]
         private static extern IntPtr TryOpen(string fileName, int openMode);
 
         [DllImport("kernel32.dll", EntryPoint = "CloseHandle")]
