@@ -282,9 +282,7 @@ namespace TORREBEX.WPF.UpdateManager
                     }
 
                     string errMsg = string.Format("还原文件{0}时出错, 请手动回滚该文件!\r\n详细信息请参看更新日志...", fileName);
-                    if (MessageBox.Show(errMsg, "警告", MessageBoxButton.OK, MessageBoxImage.Warning) == MessageBoxResult.OK)
-                    {
-                    }
+                    MessageBox.Show(errMsg, "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
 
                     return false;
                 }
