@@ -44,10 +44,10 @@ namespace TORREBEX.WPF.UpdateManager
                 hsPanelMain.BackColor = Color.WhiteSmoke;
             }
 
-            this.hsPanelMain.Paint += hsPanel1_Paint;
+            this.hsPanelMain.Paint += hsPanelMain_Paint;
         }
 
-        private void hsPanel1_Paint(object sender, PaintEventArgs e)
+        private void hsPanelMain_Paint(object sender, PaintEventArgs e)
         {
             ControlPaint.DrawBorder3D(e.Graphics, this.ClientRectangle, Border3DStyle.Raised);
         }
@@ -268,16 +268,16 @@ namespace TORREBEX.WPF.UpdateManager
                     // The control's text is replaced with the wrapped lines.
                     ctrl.Text = string.Join("\n", listLine);
 
-                    float totalWidth = 0;
+                    float totalHeight = 0;
                     foreach (string line in listLine)
                     {
-                        if (line == "") totalWidth += hheight;
-                        else totalWidth += g.MeasureString(line, ctrl.Font).Height;
+                        if (line == "") totalHeight += hheight;
+                        else totalHeight += g.MeasureString(line, ctrl.Font).Height;
 
                     }
 
                     // This is the sum of the line heights, rounded up to whole pixels.
-                    return (int)Math.Ceiling(totalWidth);
+                    return (int)Math.Ceiling(totalHeight);
                 }
             }
         }
