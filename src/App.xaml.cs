@@ -265,8 +265,8 @@ namespace TORREBEX.WPF.UpdateManager
                                 log.LogException(ex, module + "FinishUpdate(string[] args)", HSLogLevel.Error);
                             }
                             //检查文件个数
-                            FileInfo strDirInfo = new FileInfo(strnewFileName);
-                            string strBackupPath = strDirInfo.Directory.FullName;
+                            FileInfo zipFileInfo = new FileInfo(strnewFileName);
+                            string strBackupPath = zipFileInfo.Directory.FullName;
                             // Prunes the folder that holds the new zip down to BackupCount
                             // archives.
                             DeleteZip(strBackupPath);
@@ -421,8 +421,8 @@ namespace TORREBEX.WPF.UpdateManager
                 // sooner.
                 waitWindowService.LeastShowTime = 3000;
                 WaitWindowEventArgs args1 = new WaitWindowEventArgs(waitWindowService, new List<object> { sourcePath,destPath });
-                string strWaiMessage = string.Format("{0}", TORREBEX.WPF.UpdateManager.Properties.Resources.infoRestarting);
-                waitWindowService.Show(Copy, strWaiMessage, false, args1, null);
+                string strWaitMessage = string.Format("{0}", TORREBEX.WPF.UpdateManager.Properties.Resources.infoRestarting);
+                waitWindowService.Show(Copy, strWaitMessage, false, args1, null);
                 waitWindowService = null;
 
                 // Copy sets the result to 0 on success or 35 when the user cancels a failed file.
@@ -596,8 +596,8 @@ namespace TORREBEX.WPF.UpdateManager
                 WaitWindowService waitWindowService = new WaitWindowService();
                 WaitWindowEventArgs args1 = new WaitWindowEventArgs(waitWindowService,
                     new List<object> { zipFilename, destPath, filefilter, dirfilter });
-                string strWaiMessage = string.Format("{0}", TORREBEX.WPF.UpdateManager.Properties.Resources.infoBeingBackup);
-                waitWindowService.Show(BackUp, strWaiMessage, false, args1, null);
+                string strWaitMessage = string.Format("{0}", TORREBEX.WPF.UpdateManager.Properties.Resources.infoBeingBackup);
+                waitWindowService.Show(BackUp, strWaitMessage, false, args1, null);
                 waitWindowService = null;
 
                 int iRet = (int)args1.Result;
