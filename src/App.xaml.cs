@@ -207,7 +207,7 @@ namespace TORREBEX.WPF.UpdateManager
             }
             // Only the exact lower-case string "true" turns quick mode on. "True" or "1" leave it
             // off.
-            IsQuickComparison = (strQuickAlgorithm == "true" ? true : false);
+            IsQuickComparison = strQuickAlgorithm == "true";
 
             // 参数
             string strParameters = "";
