@@ -967,8 +967,7 @@ namespace TORREBEX.WPF.UpdateManager
                     {
                         continue;
                     }
-                    string sourceFile = sourceFileFullname;
-                    FileInfo fi = new FileInfo(sourceFile);
+                    FileInfo fi = new FileInfo(sourceFileFullname);
                     string destFilename = fi.Name;
                     string destFile = destPath + destFilename;
 
@@ -982,7 +981,7 @@ namespace TORREBEX.WPF.UpdateManager
                     {
                         try
                         {
-                            File.Copy(sourceFile, destFile, true);
+                            File.Copy(sourceFileFullname, destFile, true);
                             actionInfo = string.Format("{0}《{1}》{2}",
                                 TORREBEX.WPF.UpdateManager.Properties.Resources.infoCopyFile,
                                 destFilename,
@@ -1043,10 +1042,9 @@ namespace TORREBEX.WPF.UpdateManager
             {
                 foreach (string sourceDirFullname in sourceDirArr)
                 {
-                    string sourceDir = sourceDirFullname;
                     string destDirName = sourceDirFullname.Replace(sourcePath, "");
                     string destDir = destPath + destDirName;
-                    if (!CopyFiles(sourceDir, destDir)) return false;
+                    if (!CopyFiles(sourceDirFullname, destDir)) return false;
                 }
             }
             return true;
